@@ -30,20 +30,13 @@ namespace Tests
             host.Abort();
         }
 
-        private object Login(string password = "secret")
+        private object Login()
         {
             proxy.Set_Appserver("localhost", port.ToString());
             object dataOut;
             string error;
-            Assert.Equal(0, proxy.ProgramLogin(new object[] { "ana", password }, out dataOut, out error));
+            Assert.Equal(0, proxy.ProgramLogin(new object[] { "ana", "secret" }, out dataOut, out error));
             return dataOut;
-        }
-
-        private void ReopenWithPassword(string password)
-        {
-            host.Abort();
-            AppServerService.AbortSessions();
-            host = AppServerService.Start(port, "ana", password);
         }
 
         [Fact]
@@ -152,7 +145,9 @@ namespace Tests
             Assert.Equal(0, proxy.EjecutarSQL(new object[] { "delete from t2" }, out dataOut, out error));
             Assert.Equal("delete from t2", ((object[])dataOut)[0]);
 
-            ReopenWithPassword("changed");
+            host.Abort();
+            AppServerService.AbortSessions();
+            host = AppServerService.Start(port, "ana", "changed");
             COMException refused = Assert.Throws<COMException>(() => proxy.EjecutarSQL(new object[] { "delete from t2" }, out dataOut, out error));
             Assert.Equal("The user or password is wrong", refused.Message);
         }
