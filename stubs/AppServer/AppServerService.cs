@@ -179,7 +179,11 @@ namespace AppServer
                 return 1;
             }
             int times;
-            lock (statements) times = statements[statement] = (statements.TryGetValue(statement, out times) ? times : 0) + 1;
+            lock (statements)
+            {
+                statements.TryGetValue(statement, out times);
+                statements[statement] = ++times;
+            }
             pDataOUT = new object[] { statement, times };
             pStError = "";
             return 0;
