@@ -70,9 +70,9 @@ namespace AppServerBridge
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            // On a dropped connection or a timeout, this method reconnects, logs in again and
-            // retries exactly once. Any exception from the retry goes straight to the caller as it
-            // is, without being wrapped in a COMException.
+            // On a dropped connection, this method reconnects, logs in again and retries exactly
+            // once. Any exception from the retry goes straight to the caller as it is, without being
+            // wrapped in a COMException. On a timeout it reconnects and reports the timeout.
             try
             {
                 object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -90,11 +90,11 @@ namespace AppServerBridge
                 object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return ((result == null) ? DBNull.Value : result);
             }
-            catch (TimeoutException)
+            catch (TimeoutException TimeoutEx)
             {
+                // The server may have applied the delta already, so it is not sent again.
                 this.InicializaServer();
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return ((result == null) ? DBNull.Value : result);
+                throw new COMException(TimeoutEx.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -503,9 +503,9 @@ namespace AppServerBridge
         }
 
         /// <summary>
-        /// This behaves like the other retrying methods: on a dropped connection or timeout it
-        /// reconnects, logs in again and runs the SQL once more. The statement can therefore reach
-        /// the server twice if the first attempt had already been processed.
+        /// This behaves like AS_ApplyUpdates: on a dropped connection it reconnects, logs in again
+        /// and runs the SQL once more; on a timeout it reconnects and reports the timeout, because
+        /// the server may have processed the statement already.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -530,14 +530,11 @@ namespace AppServerBridge
                 pDataOUT = p_ObjDatosOUT;
                 return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException TimeoutEx)
             {
+                // The server may have run the statement already, so it is not sent again.
                 this.InicializaServer();
-                object[] p_pDatosIN = (object[])pDataIN;
-                object[] p_ObjDatosOUT;
-                int result = com.EjecutarSQL(p_pDatosIN, out p_ObjDatosOUT, out pStError);
-                pDataOUT = p_ObjDatosOUT;
-                return result;
+                throw new COMException(TimeoutEx.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -68,7 +68,9 @@ namespace Tests
             int errorCount, recsOut;
             object ownerData = null;
             Assert.Equal(DBNull.Value, proxy.AS_ApplyUpdates("Orders", new byte[] { 1, 2 }, -1, out errorCount, ref ownerData));
-            proxy.AS_ApplyUpdates("Orders", new byte[] { 3 }, -1, out errorCount, ref ownerData);
+            // A lost answer is reported and the delta, already applied, is not sent again.
+            AppServerService.DropNextAnswer = true;
+            Assert.Throws<COMException>(() => proxy.AS_ApplyUpdates("Orders", new byte[] { 3 }, -1, out errorCount, ref ownerData));
 
             object parameters = DBNull.Value;
             Assert.Equal(new byte[] { 1, 2, 3 }, proxy.AS_GetRecords("Orders", -1, out recsOut, 0, null, ref parameters, ref ownerData));
@@ -139,11 +141,14 @@ namespace Tests
             proxy.AS_GetRecords("Empty", -1, out recsOut, 0, "select", ref parameters, ref ownerData);
             Assert.Equal("select:1", ownerData);
 
-            AppServerService.AbortSessions();
+            // A lost answer is reported and the statement, already run, is not sent again; the
+            // channel is rebuilt for the next call.
+            AppServerService.DropNextAnswer = true;
             object dataOut;
             string error;
+            Assert.Throws<COMException>(() => proxy.EjecutarSQL(new object[] { "delete from t2" }, out dataOut, out error));
             Assert.Equal(0, proxy.EjecutarSQL(new object[] { "delete from t2" }, out dataOut, out error));
-            Assert.Equal("delete from t2", ((object[])dataOut)[0]);
+            Assert.Equal(new object[] { "delete from t2", 2 }, dataOut);
 
             host.Abort();
             AppServerService.AbortSessions();

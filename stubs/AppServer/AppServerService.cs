@@ -19,6 +19,12 @@ namespace AppServer
         private static readonly Dictionary<string, int> statements = new Dictionary<string, int>();
         private static readonly List<IContextChannel> sessions = new List<IContextChannel>();
 
+        /// <summary>
+        /// When set, the next packet or statement is stored and then the session is dropped before
+        /// the answer goes out, as when the answer is lost on its way.
+        /// </summary>
+        public static bool DropNextAnswer;
+
         private string user;
         private string company;
         private int commands;
@@ -55,6 +61,13 @@ namespace AppServer
             if (needsLogin && user == null) throw new FaultException("The session has not logged in");
         }
 
+        private static void Answer()
+        {
+            if (!DropNextAnswer) return;
+            DropNextAnswer = false;
+            OperationContext.Current.Channel.Abort();
+        }
+
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             Serve("ProgramLogin", false);
@@ -84,6 +97,7 @@ namespace AppServer
                 if (!packets.ContainsKey(ProviderName)) packets[ProviderName] = new List<byte[]>();
                 packets[ProviderName].Add((byte[])Delta);
             }
+            Answer();
             ErrorCount = 0;
             return null;
         }
@@ -184,6 +198,7 @@ namespace AppServer
                 statements.TryGetValue(statement, out times);
                 statements[statement] = ++times;
             }
+            Answer();
             pDataOUT = new object[] { statement, times };
             pStError = "";
             return 0;
