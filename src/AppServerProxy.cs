@@ -64,7 +64,8 @@ namespace AppServerBridge
             g_valueB = valueB;
 
             // Each call builds a new channel and replaces the reference. The previous channel is
-            // not closed here.
+            // aborted, so that channels do not pile up on reconnects.
+            if (this.com != null) ((IClientChannel)com).Abort();
             this.com = new ServiceWrapper<AppServerBridge.ServiceReference.IAppServerService>(valueA, valueB).Channel;
         }
 
