@@ -33,8 +33,8 @@ namespace AppServerBridge
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         #endregion
 
         public AppServerProxy()
@@ -49,7 +49,7 @@ namespace AppServerBridge
         {
             // The reconnect uses the values from the most recent Set_Appserver call. If
             // Set_Appserver was never called, these are null.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             // Only a return of 1 is treated as a failed re-login. A communication or timeout
             // failure inside ProgramLogin returns 0, so it does not raise an error here, and the
@@ -58,15 +58,15 @@ namespace AppServerBridge
                 throw new COMException(g_Txterror);
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             // Each call builds a new channel and replaces the reference. The previous channel is
             // aborted, so that channels do not pile up on reconnects.
             if (this.com != null) ((IClientChannel)com).Abort();
-            this.com = new ServiceWrapper<AppServerBridge.ServiceReference.IAppServerService>(valueA, valueB).Channel;
+            this.com = new ServiceWrapper<AppServerBridge.ServiceReference.IAppServerService>(host, port).Channel;
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)

@@ -14,7 +14,7 @@ namespace AppServerBridge
         /// This must be called before any other member, because it creates the channel that every
         /// call uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         /// <summary>
         /// Returns 1 when login fails. The arguments are remembered for automatic re-login after a
