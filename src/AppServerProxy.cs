@@ -114,8 +114,7 @@ namespace AppServerBridge
 
             object[] p_Params;
             // The contract expects object[], so a scalar is wrapped, for example 5 becomes [5].
-            // The DBNull test cannot matter here, because a DBNull value is never an object[].
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
                 p_Params = (object[])Params;
             else
             {
