@@ -354,9 +354,9 @@ namespace AppServerBridge
             try
             {
                 object[] p_ObjDatosOUT;
-                int p_x = com.Generic(_DataIN, out p_ObjDatosOUT);
+                int result = com.Generic(_DataIN, out p_ObjDatosOUT);
                 pDataOUT = p_ObjDatosOUT;
-                return p_x;
+                return result;
             }
             catch (FaultException ex)
             {
@@ -380,7 +380,7 @@ namespace AppServerBridge
         {
             try
             {
-                return (com.BuscarFechaServidor());
+                return com.BuscarFechaServidor();
             }
             catch (FaultException ex)
             {
@@ -456,8 +456,7 @@ namespace AppServerBridge
             try
             {
                 object[] p_pDatosIN = (object[])pDataIN;
-                int p_ObjDatosOUT = com.GenerarRMT(p_pDatosIN);
-                return p_ObjDatosOUT;
+                return com.GenerarRMT(p_pDatosIN);
             }
             catch (FaultException ex)
             {
